@@ -21,8 +21,7 @@ namespace valmetra.Standard.MsGraph
 
         public async Task<OnlineMeeting> GetMeeting(string id)
         {
-            var request = _graphClient.OnlineMeetings[id].Request();
-            return await request.GetAsync();
+            return await _graphClient.OnlineMeetings[id].Request().GetAsync();
         }
 
         public async Task<OnlineMeeting> CreateMeeting(DateTime from, DateTime to, string subject)
